@@ -1,0 +1,27 @@
+using System.ServiceProcess;
+using System.Management;
+using System.Security;
+using System.Security.Permissions;
+
+
+
+
+
+namespace DalsaZa
+{
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        static void Main()
+        {
+            ServiceBase[] ServicesToRun;
+            ServicesToRun = new ServiceBase[] 
+			{ 
+				new Service1() 
+			};
+            ServiceBase.Run(ServicesToRun);
+        }
+    }
+}
