@@ -69,7 +69,7 @@ namespace DalsaZa
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.ServiceName = "Service1";
+            this.ServiceName = "TalteTra";
 
         }
 

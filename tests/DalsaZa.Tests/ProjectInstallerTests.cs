@@ -8,7 +8,7 @@ using Xunit;
 public class ProjectInstallerTests
 {
     [Fact]
-    public void InstallsTheServiceAsTalteTraUnderLocalSystem()
+    public void InstallsTheServiceUnderItsOwnNameAsLocalSystem()
     {
         // installutil runs each type of the assembly marked [RunInstaller(true)]
         Type installerType = typeof(DalsaZa.Service1).Assembly.GetTypes()
@@ -16,6 +16,7 @@ public class ProjectInstallerTests
         Installer installer = (Installer)Activator.CreateInstance(installerType);
 
         Assert.Equal("TalteTra", installer.Installers.OfType<ServiceInstaller>().Single().ServiceName);
+        Assert.Equal("TalteTra", new DalsaZa.Service1().ServiceName);
         Assert.Equal(ServiceAccount.LocalSystem, installer.Installers.OfType<ServiceProcessInstaller>().Single().Account);
     }
 }
