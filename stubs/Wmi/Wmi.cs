@@ -71,7 +71,7 @@ namespace System.Management
         public object this[string propertyName]
         {
             get { return properties[propertyName]; }
-            set { properties[propertyName] = value; }
+            internal set { properties[propertyName] = value; }
         }
     }
 
@@ -233,7 +233,7 @@ namespace System.Management
         static List<ManagementObject> ThermalZoneTemperature()
         {
             return Directory.GetDirectories("/sys/class/thermal", "thermal_zone*").Where(z => File.Exists(z + "/temp"))
-                .Select(z => Object("InstanceName", Path.GetFileName(z), "CurrentTemperature", (uint)(long.Parse(File.ReadAllText(z + "/temp").Trim()) / 100 + 2732))).ToList();
+                .Select(z => Object("CurrentTemperature", (uint)(long.Parse(File.ReadAllText(z + "/temp").Trim()) / 100 + 2732))).ToList();
         }
     }
 }
