@@ -11,7 +11,7 @@ public class EncryptedString
     {
         using (AesCryptoServiceProvider provider = GetProvider(Encoding.Default.GetBytes(passPhrase)))
         {
-            byte[] sourceBytes = Encoding.ASCII.GetBytes(plainSourceStringToEncrypt);
+            byte[] sourceBytes = Encoding.UTF8.GetBytes(plainSourceStringToEncrypt);
 
             ICryptoTransform transform = provider.CreateEncryptor();
 

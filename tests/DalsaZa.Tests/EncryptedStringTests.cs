@@ -20,5 +20,8 @@ public class EncryptedStringTests
             other = null;
         }
         Assert.NotEqual("s3cret-Pass", other);
+
+        // Letters beyond ASCII come back as they went in.
+        Assert.Equal("pässwörd-Ü", EncryptedString.DecryptString(EncryptedString.EncryptString("pässwörd-Ü", "passphrase one"), "passphrase one"));
     }
 }
