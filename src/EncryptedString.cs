@@ -17,6 +17,7 @@ public class EncryptedString
 
             MemoryStream memStream = new MemoryStream();
 
+            using (transform)
             using (CryptoStream cryptStream = new CryptoStream(memStream, transform, CryptoStreamMode.Write))
             {
                 cryptStream.Write(sourceBytes, 0, sourceBytes.Length);
@@ -39,7 +40,9 @@ public class EncryptedString
             //to do decryption
             CryptoStream cryptStream = new CryptoStream(memStream, transform, CryptoStreamMode.Read);
             //save byte into string..StreamReader
-            return new StreamReader(cryptStream).ReadToEnd();
+            using (transform)
+            using (StreamReader reader = new StreamReader(cryptStream))
+                return reader.ReadToEnd();
         }
     }
 
