@@ -202,34 +202,34 @@ namespace DalsaZa
                 {
                     if (File.Exists(serverTextPath))
                     {
-                        StreamReader sr = new StreamReader(serverTextPath);
-                        String line = "";
-
-                        while ((line = sr.ReadLine()) != null)
+                        using (StreamReader sr = new StreamReader(serverTextPath))
                         {
-                            string[] fieldText = line.Split(':');
+                            String line = "";
 
-                            ConnectionDetails newConnection = new ConnectionDetails();
-
-                            if (!(String.IsNullOrEmpty(fieldText[0])))
-                                newConnection.serverName = fieldText[0];
-                            if (!(String.IsNullOrEmpty(fieldText[1])))
-                                newConnection.domainName = fieldText[1];
-                            if (!(String.IsNullOrEmpty(fieldText[2])))
-                                newConnection.userName = fieldText[2];
-                            if (!(String.IsNullOrEmpty(fieldText[3])))
+                            while ((line = sr.ReadLine()) != null)
                             {
-                                string passWord = "YOUR_ENCRYPTION_KEY";
-                                string encryptedString = fieldText[3];
+                                string[] fieldText = line.Split(':');
 
-                                string plaintext = EncryptedString.DecryptString(encryptedString, passWord);
-                                newConnection.passWord = plaintext;
+                                ConnectionDetails newConnection = new ConnectionDetails();
+
+                                if (!(String.IsNullOrEmpty(fieldText[0])))
+                                    newConnection.serverName = fieldText[0];
+                                if (!(String.IsNullOrEmpty(fieldText[1])))
+                                    newConnection.domainName = fieldText[1];
+                                if (!(String.IsNullOrEmpty(fieldText[2])))
+                                    newConnection.userName = fieldText[2];
+                                if (!(String.IsNullOrEmpty(fieldText[3])))
+                                {
+                                    string passWord = "YOUR_ENCRYPTION_KEY";
+                                    string encryptedString = fieldText[3];
+
+                                    string plaintext = EncryptedString.DecryptString(encryptedString, passWord);
+                                    newConnection.passWord = plaintext;
+                                }
+                                newConnection.refreshStatus = refreshState;
+                                connectAndDisplay(newConnection);
                             }
-                            newConnection.refreshStatus = refreshState;
-                            connectAndDisplay(newConnection);
                         }
-
-                        sr.Close();
                         return true;
                     }
                     return false;
@@ -247,34 +247,34 @@ namespace DalsaZa
                 {
                     if (File.Exists(serverTextPath))
                     {
-                        StreamReader sr = new StreamReader(serverTextPath);
-                        String line = "";
-
-                        while ((line = sr.ReadLine()) != null)
+                        using (StreamReader sr = new StreamReader(serverTextPath))
                         {
-                            string[] fieldText = line.Split(':');
+                            String line = "";
 
-                            ConnectionDetails newConnection = new ConnectionDetails();
-
-                            if (!(String.IsNullOrEmpty(fieldText[0])))
-                                newConnection.serverName = fieldText[0];
-                            if (!(String.IsNullOrEmpty(fieldText[1])))
-                                newConnection.domainName = fieldText[1];
-                            if (!(String.IsNullOrEmpty(fieldText[2])))
-                                newConnection.userName = fieldText[2];
-                            if (!(String.IsNullOrEmpty(fieldText[3])))
+                            while ((line = sr.ReadLine()) != null)
                             {
-                                string passWord = "YOUR_ENCRYPTION_KEY";
-                                string encryptedString = fieldText[3];
+                                string[] fieldText = line.Split(':');
 
-                                string plaintext = EncryptedString.DecryptString(encryptedString, passWord);
-                                newConnection.passWord = plaintext;
+                                ConnectionDetails newConnection = new ConnectionDetails();
+
+                                if (!(String.IsNullOrEmpty(fieldText[0])))
+                                    newConnection.serverName = fieldText[0];
+                                if (!(String.IsNullOrEmpty(fieldText[1])))
+                                    newConnection.domainName = fieldText[1];
+                                if (!(String.IsNullOrEmpty(fieldText[2])))
+                                    newConnection.userName = fieldText[2];
+                                if (!(String.IsNullOrEmpty(fieldText[3])))
+                                {
+                                    string passWord = "YOUR_ENCRYPTION_KEY";
+                                    string encryptedString = fieldText[3];
+
+                                    string plaintext = EncryptedString.DecryptString(encryptedString, passWord);
+                                    newConnection.passWord = plaintext;
+                                }
+                                newConnection.refreshStatus = refreshState;
+                                connectAndDisplay(newConnection);
                             }
-                            newConnection.refreshStatus = refreshState;
-                            connectAndDisplay(newConnection);
                         }
-
-                        sr.Close();
                         return true;
                     }
                     return false;
