@@ -356,7 +356,10 @@ namespace DalsaZa
                     retVal = ExecuteQuery(objScope, q.queryStr, q.searchObj);
                     q.postDetails(retVal, newParameter);
                 }
-                catch (Exception) { }
+                catch (Exception exp)
+                {
+                    TraceService("Query Exception == " + exp.Message);
+                }
 
             }
             // ///////////=========CPU Temperature===============
