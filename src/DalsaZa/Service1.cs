@@ -401,8 +401,14 @@ namespace DalsaZa
             try
             {
                 gv_fileMutex.WaitOne();
-                writeToFile(sysPara);
-                gv_fileMutex.ReleaseMutex();
+                try
+                {
+                    writeToFile(sysPara);
+                }
+                finally
+                {
+                    gv_fileMutex.ReleaseMutex();
+                }
                 ServiceController controller = new ServiceController("TalteTra");
                 controller.Stop();
 
