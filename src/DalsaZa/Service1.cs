@@ -369,22 +369,24 @@ namespace DalsaZa
                 objScope = new ManagementScope(@"\\" + conDetails.serverName + @"\root\WMI", newOptions);
             try
             {
-                objScope.Connect();
                 newParameter.cpuTemp = "NA";
+                objScope.Connect();
                 ObjectQuery objectQuery = new ObjectQuery("Select * from MSAcpi_ThermalZoneTemperature");
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(objScope, objectQuery);
-                ManagementObjectCollection moc = searcher.Get();
-                foreach (ManagementObject mo in moc)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(objScope, objectQuery))
+                using (ManagementObjectCollection moc = searcher.Get())
                 {
-                    string returnVal = mo["CurrentTemperature"].ToString();
+                    foreach (ManagementObject mo in moc)
+                    {
+                        string returnVal = mo["CurrentTemperature"].ToString();
 
-                    int result = Convert.ToInt32(returnVal);
+                        int result = Convert.ToInt32(returnVal);
 
-                    double kelvinTemperature = (double)(result - 2732) / 10.00;
+                        double kelvinTemperature = (double)(result - 2732) / 10.00;
 
-                    if (kelvinTemperature > 0)
-                        newParameter.cpuTemp = Convert.ToString(kelvinTemperature);
+                        if (kelvinTemperature > 0)
+                            newParameter.cpuTemp = Convert.ToString(kelvinTemperature);
 
+                    }
                 }
             }
             catch (Exception) { }
@@ -457,42 +459,42 @@ namespace DalsaZa
             try
             {
                 ObjectQuery query = new ObjectQuery(queryStr);
-                ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(scope, query);
-
-                ManagementObjectCollection objCollection = objSearcher.Get();
-
-                try
+                using (ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(scope, query))
+                using (ManagementObjectCollection objCollection = objSearcher.Get())
                 {
-                    foreach (ManagementObject m in objCollection)
+                    try
+                    {
+                        foreach (ManagementObject m in objCollection)
+                        {
+                            string[] svAtr = new string[searchObj.Length];
+                            int i = 0;
+                            foreach (string str in searchObj)
+                            {
+                                try
+                                {
+                                    svAtr[i] = m[str].ToString();
+                                }
+                                catch (System.NullReferenceException)
+                                {
+                                    svAtr[i] = "0";
+                                }
+                                i++;
+                            }
+                            result.Add(svAtr);
+                        }
+                        return result;
+                    }
+                    // End try
+                    catch (Exception)
                     {
                         string[] svAtr = new string[searchObj.Length];
-                        int i = 0;
-                        foreach (string str in searchObj)
-                        {
-                            try
-                            {
-                                svAtr[i] = m[str].ToString();
-                            }
-                            catch (System.NullReferenceException)
-                            {
-                                svAtr[i] = "0";
-                            }
-                            i++;
-                        }
+                        for (int i = 0; i < searchObj.Length; i++)
+                            svAtr[i] = "NA";
                         result.Add(svAtr);
+                        return result; // FAILURE;
                     }
-                    return result;
+                    // End Catch
                 }
-                // End try
-                catch (Exception)
-                {
-                    string[] svAtr = new string[searchObj.Length];
-                    for (int i = 0; i < searchObj.Length; i++)
-                        svAtr[i] = "NA";
-                    result.Add(svAtr);
-                    return result; // FAILURE;
-                }
-                // End Catch
             }
             catch (Exception)
             {

@@ -75,7 +75,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         readonly List<ManagementObject> objects;
 
@@ -88,9 +88,12 @@ namespace System.Management
         {
             return objects.GetEnumerator();
         }
+
+        // Holds no handle of its own to release.
+        public void Dispose() { }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         const int SampleMilliseconds = 250;
 
@@ -113,6 +116,9 @@ namespace System.Management
             this.scope = scope;
             this.query = query;
         }
+
+        // Holds no handle of its own to release.
+        public void Dispose() { }
 
         // SELECT * FROM <class> [WHERE <property>=<value>]
         public ManagementObjectCollection Get()
