@@ -18,7 +18,7 @@ namespace DalsaZa
     public class Service1 : ServiceBase
     {
         public static bool ConnectionErrorStatus = false;
-        Form newFrom = new Form();
+        Form newForm = new Form();
         SysParameters gv_SystemInfo = new SysParameters();
 
         public static bool refreshFlag = false;
