@@ -377,14 +377,12 @@ namespace DalsaZa
                 {
                     foreach (ManagementObject mo in moc)
                     {
-                        string returnVal = mo["CurrentTemperature"].ToString();
+                        int result = Convert.ToInt32(mo["CurrentTemperature"].ToString());
 
-                        int result = Convert.ToInt32(returnVal);
+                        double celsiusTemperature = (result - 2732) / 10.00;
 
-                        double kelvinTemperature = (double)(result - 2732) / 10.00;
-
-                        if (kelvinTemperature > 0)
-                            newParameter.cpuTemp = Convert.ToString(kelvinTemperature);
+                        if (celsiusTemperature > 0)
+                            newParameter.cpuTemp = Convert.ToString(celsiusTemperature);
 
                     }
                 }
