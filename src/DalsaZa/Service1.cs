@@ -220,11 +220,8 @@ namespace DalsaZa
                                     newConnection.userName = fieldText[2];
                                 if (!(String.IsNullOrEmpty(fieldText[3])))
                                 {
-                                    string passWord = "YOUR_ENCRYPTION_KEY";
-                                    string encryptedString = fieldText[3];
-
-                                    string plaintext = EncryptedString.DecryptString(encryptedString, passWord);
-                                    newConnection.passWord = plaintext;
+                                    string passPhrase = "YOUR_ENCRYPTION_KEY";
+                                    newConnection.passWord = EncryptedString.DecryptString(fieldText[3], passPhrase);
                                 }
                                 newConnection.refreshStatus = refreshState;
                                 connectAndDisplay(newConnection);
@@ -265,11 +262,8 @@ namespace DalsaZa
                                     newConnection.userName = fieldText[2];
                                 if (!(String.IsNullOrEmpty(fieldText[3])))
                                 {
-                                    string passWord = "YOUR_ENCRYPTION_KEY";
-                                    string encryptedString = fieldText[3];
-
-                                    string plaintext = EncryptedString.DecryptString(encryptedString, passWord);
-                                    newConnection.passWord = plaintext;
+                                    string passPhrase = "YOUR_ENCRYPTION_KEY";
+                                    newConnection.passWord = EncryptedString.DecryptString(fieldText[3], passPhrase);
                                 }
                                 newConnection.refreshStatus = refreshState;
                                 connectAndDisplay(newConnection);
