@@ -59,21 +59,18 @@ public class EncryptedString
         result.Padding = PaddingMode.PKCS7;
         result.GenerateIV();
         result.IV = new byte[16];
-        byte[] RealKey = GetKey(key, result);
-        result.Key = RealKey;
+        result.Key = GetKey(key, result);
         return result;
     }
     private static byte[] GetKey(byte[] suggestedKey, SymmetricAlgorithm p)
     {
-        byte[] kRaw = suggestedKey;
         List<byte> kList = new List<byte>();
 
         for (int i = 0; i < p.LegalKeySizes[0].MinSize; i += 8)
         {
-            kList.Add(kRaw[(i / 8) % kRaw.Length]);
+            kList.Add(suggestedKey[(i / 8) % suggestedKey.Length]);
         }
-        byte[] k = kList.ToArray();
-        return k;
+        return kList.ToArray();
     }
 
 }
