@@ -284,12 +284,12 @@ using System.Management;
                     {
                         case 0:
                             {
-                                sysInfo.rxVal = Convert.ToString(val[i]);
+                                sysInfo.rxVal = val[i];
                                 break;
                             }
                         case 1:
                             {
-                                sysInfo.txVal = Convert.ToString(val[i]);
+                                sysInfo.txVal = val[i];
                                 break;
                             }
                         case 2:
@@ -316,12 +316,12 @@ using System.Management;
                     {
                         case 0:
                             {
-                                sysInfo.diskReadVal = Convert.ToString(val[i]);
+                                sysInfo.diskReadVal = val[i];
                                 break;
                             }
                         case 1:
                             {
-                                sysInfo.diskWriteVal = Convert.ToString(val[i]);
+                                sysInfo.diskWriteVal = val[i];
                                 break;
                             }
                     }
